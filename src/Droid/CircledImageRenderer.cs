@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 using ImageRenderer = Xamarin.Forms.Platform.Android.ImageRenderer;
 
 using ZenteRo.Shared;
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CircledImage), typeof(ZenteRo.Droid.CircledImageRenderer))]
 
 namespace ZenteRo.Droid
 {

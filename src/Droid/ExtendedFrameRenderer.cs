@@ -3,6 +3,7 @@ using Android.Content;
 using Xamarin.Forms.Platform.Android;
 using Android.Graphics.Drawables;
 using Android.Views;
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ExtendedFrame), typeof(ZenteRo.Droid.ExtendedFrameRenderer))]
 
 
 namespace ZenteRo.Droid

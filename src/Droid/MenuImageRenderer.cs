@@ -7,6 +7,7 @@ using ZenteRo.views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using static Android.Views.View;
+[assembly: ExportRenderer(typeof(MenuImage), typeof(ZenteRo.Droid.MenuImageRenderer))]
 
 namespace ZenteRo.Droid
 {

@@ -1,5 +1,6 @@
 using Android.Graphics;
 using Xamarin.Forms.Platform.Android;
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ViewCell), typeof(ZenteRo.Droid.ViewCellListItemRenderer))]
 
 namespace ZenteRo.Droid
 {

@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+[assembly: ResolutionGroupName("ZenteRo")]
+[assembly: ExportEffect(typeof(ZenteRo.Shared.AddAccessibilityEffect), "AddAccessibilityEffect")]
 
 
 namespace ZenteRo.Shared

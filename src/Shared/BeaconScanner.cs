@@ -80,12 +80,12 @@ namespace ZenteRo.Shared
                         {
                             btManager.Adapter.Disable();
                         }
+                        // Re-enables the adapter after the disable above, so the scan restarts
+                        // with Bluetooth on.
+                        btManager.Adapter.Enable();
                         StopScanning();
                         StartScanning();
                     }
-                    // Re-enables the adapter after the disable above; the scan was already
-                    // restarted before this line.
-                    btManager.Adapter.Enable();
                 }
             }
             catch (System.Exception e)

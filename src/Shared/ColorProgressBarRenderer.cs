@@ -3,6 +3,7 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using System.ComponentModel;
+[assembly: ExportRenderer(typeof(ZenteRo.Shared.ColorProgressBar), typeof(ZenteRo.Shared.ColorProgressBarRenderer))]
 
 namespace ZenteRo.Shared
 {

@@ -7,6 +7,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Widget;
 using Android.Views;
+[assembly: ExportRenderer(typeof(Editor), typeof(ZenteRo.Shared.EditorRenderer))]
 
 namespace ZenteRo.Shared
 {

@@ -6,6 +6,7 @@ using Android.Runtime;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+[assembly: ExportRenderer(typeof(Entry), typeof(ZenteRo.Shared.EntryRenderer))]
 
 namespace ZenteRo.Shared
 {

@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+[assembly: ExportRenderer(typeof(ZenteRo.Shared.TerminFilter.FilterButton), typeof(ZenteRo.Shared.FilterButtonRenderer))]
 
 namespace ZenteRo.Shared
 {

@@ -7,6 +7,7 @@ using Android.Runtime;
 using Android.Views;
 using ZenteRo.Shared;
 using static Android.Views.GestureDetector;
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MainPage), typeof(MainPageRenderer))]
 
 namespace ZenteRo.Shared
 {

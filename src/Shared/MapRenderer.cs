@@ -410,8 +410,8 @@ namespace ZenteRo.Shared
 
         /// <summary>
         /// The image is decoded from the cache folder under the file name given by CachedImage,
-        /// then scaled to fit 100 pixels on one side. When decoding fails, the default marker is
-        /// returned.
+        /// then scaled to fit within 100 by 100 pixels, keeping its aspect ratio. When decoding
+        /// fails, the default marker is returned.
         /// </summary>
         static BitmapDescriptor GetScaledMapBitmap(CachedImage img)
         {
@@ -426,11 +426,11 @@ namespace ZenteRo.Shared
                 float maxRatio = (float)maxWidth / (float)maxHeight;
                 int finalWidth = maxWidth;
                 int finalHeight = maxHeight;
-                // Since the limits are 100 by 100, maxRatio is 1 and the else branch always runs.
-                // The width stays 100 and the height becomes 100 divided by the aspect ratio. For
-                // example, a 200x100 image becomes 100x50, while a 100x200 image becomes 100x200
-                // because the height is not capped.
-                if (maxRatio > 1)
+                // An image taller than the 100 by 100 box keeps the height 100 and gets the width
+                // 100 times the aspect ratio; a wider one keeps the width 100 and gets the height 100
+                // divided by the aspect ratio. For example, a 200x100 image becomes 100x50, and a
+                // 100x200 image becomes 50x100.
+                if (maxRatio > bitmapRatio)
                 {
                     finalWidth = (int)((float)maxHeight * bitmapRatio);
                 }

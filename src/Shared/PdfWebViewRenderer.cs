@@ -7,6 +7,7 @@ using ZenteRo.views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using static ZenteRo.App;
+[assembly: ExportRenderer(typeof(ZenteRo.Shared.PdfWebViewRender), typeof(ZenteRo.Shared.PdfWebViewRenderer))]
 
 namespace ZenteRo.Shared
 {
@@ -84,7 +85,7 @@ namespace ZenteRo.Shared
 			}
 			catch (Exception)
 			{
-				GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, MessageBoxButtons.ok, null);
+				GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, MessageBoxButtons.Ok, null);
 			}
 		}
 

@@ -4,6 +4,7 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ZXing.Mobile;
+[assembly: ExportRenderer(typeof(ZenteRo.Shared.QrScanRender), typeof(ZenteRo.Shared.QrScanRenderer))]
 
 namespace ZenteRo.Shared
 {

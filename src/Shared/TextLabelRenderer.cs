@@ -5,6 +5,7 @@ using Android.Content;
 using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+[assembly: ExportRenderer(typeof(ZenteRo.Shared.TextLabel), typeof(ZenteRo.Shared.TextLabelRenderer))]
 
 namespace ZenteRo.Shared
 {

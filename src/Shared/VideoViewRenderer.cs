@@ -9,6 +9,7 @@ using Xamarin.Forms.Platform.Android;
 using ZenteRo.views;
 using RelativeLayout = Android.Widget.RelativeLayout;
 using AbsoluteLayout = Xamarin.Forms.AbsoluteLayout;
+[assembly: ExportRenderer(typeof(ZenteRo.Shared.VideoViewRender), typeof(ZenteRo.Shared.VideoViewRenderer))]
 
 namespace ZenteRo.Shared
 {

@@ -12,13 +12,14 @@ using zentero.data;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using App = ZenteRo.Shared.App;
+using App = ZenteRo.App;
 using View = Android.Views.View;
 using ZenteRo.Shared;
 using System.Diagnostics;
 using System.Text;
 using Java.Interop;
 using Org.Json;
+[assembly: ExportRenderer(typeof(WikitudeRender), typeof(WikitudeRenderer))]
 
 namespace ZenteRo.Shared
 {

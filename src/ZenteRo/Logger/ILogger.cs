@@ -1,0 +1,6 @@
+namespace ZenteRo.Logger
+{
+    public interface ILogger
+    {
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using Android.OS;
+using Velsazo.Droid;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+// The platform, the main queue and the app's statics are shared: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZenteRo.Tests
+{
+    /// <summary>Each test: fresh app folders, a device on API 28, MainActivity launched as Android does.</summary>
+    public abstract class AppTest
+    {
+        protected readonly string Home = Directory.CreateTempSubdirectory("velsazo").FullName;
+        protected readonly MainActivity Activity;
+
+        protected AppTest()
+        {
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+            Directory.CreateDirectory(Path.Combine(Home, "Documents"));
+            Directory.CreateDirectory(Path.Combine(Home, ".config"));
+            Build.VERSION.SdkInt = BuildVersionCodes.P;
+            Looper.Drain();
+            Activity = Android.App.Activity.Launch<MainActivity>();
+            Looper.Drain();
+        }
+
+        /// <summary>The element's renderer from the registrar, set to it, with queued work run.</summary>
+        protected IVisualElementRenderer Render(VisualElement element)
+        {
+            var renderer = Platform.CreateRendererWithContext(element, Activity);
+            Looper.Drain();
+            return renderer;
+        }
+    }
+}
