@@ -195,7 +195,7 @@ namespace Android.App
     public class Activity : Context
     {
         public Window Window { get; } = new Window();
-        public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
+        public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; } = Android.Content.PM.ScreenOrientation.Unspecified;
         public View ContentView { get; private set; }
 
         /// <summary>host: starts the activity as Android does (OnCreate, then OnResume).</summary>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ZenteRo.Tests
 {
-    /// <summary>Each test: fresh app folders, a device on API 28, MainActivity launched as Android does.</summary>
+    /// <summary>Each test: fresh app folders, a 1080x1920 device on API 28, MainActivity launched as Android does.</summary>
     public abstract class AppTest
     {
         protected readonly string Home = Directory.CreateTempSubdirectory("velsazo").FullName;
@@ -24,6 +24,8 @@ namespace ZenteRo.Tests
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Directory.CreateDirectory(Path.Combine(Home, ".config"));
             Build.VERSION.SdkInt = BuildVersionCodes.P;
+            var display = Android.Content.Res.Resources.System.DisplayMetrics;
+            (display.Density, display.WidthPixels, display.HeightPixels) = (2, 1080, 1920);
             Looper.Drain();
             Activity = Android.App.Activity.Launch<MainActivity>();
             Looper.Drain();
