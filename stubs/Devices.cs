@@ -138,10 +138,14 @@ namespace Android.Bluetooth.LE
         public void StopScan(ScanCallback callback) => Scans.Remove(callback);
         public void FlushPendingScanResults(ScanCallback callback) { }
 
-        /// <summary>host: the running scans fail.</summary>
+        /// <summary>host: the running scans fail, and end.</summary>
         public void Fail(ScanFailure errorCode)
         {
-            foreach (var callback in Scans.Keys.ToList()) callback.OnScanFailed(errorCode);
+            foreach (var callback in Scans.Keys.ToList())
+            {
+                Scans.Remove(callback);
+                callback.OnScanFailed(errorCode);
+            }
         }
     }
 }
