@@ -15,7 +15,7 @@ using Android.Views;
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { JellyBean = 16, JellyBeanMr2 = 18, Lollipop = 21, P = 28 }
+    public enum BuildVersionCodes { P = 28 }
 
     public static class Build
     {
@@ -111,7 +111,7 @@ namespace Android.Content.Res
 
 namespace Android.Content.PM
 {
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
 
     [Flags]
     public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }

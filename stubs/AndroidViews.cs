@@ -26,7 +26,7 @@ namespace Android.Graphics
         public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
     }
 
-    public class PorterDuff { public enum Mode { Src, SrcIn, SrcOver } }
+    public class PorterDuff { public enum Mode { SrcIn = 5 } }
 
     public class RectF
     {
@@ -138,9 +138,9 @@ namespace Android.Graphics.Drawables
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-    public enum LayerType { None, Software, Hardware }
-    public enum MotionEventActions { Down, Up, Move }
-    [Flags] public enum GravityFlags { CenterHorizontal = 1, CenterVertical = 16, Center = 17 }
+    public enum LayerType { None, Software }
+    public enum MotionEventActions { Down, Up }
+    [Flags] public enum GravityFlags { CenterHorizontal = 1, Center = 17 }
     [Flags] public enum WindowManagerFlags { KeepScreenOn = 128 }
 
     public class MotionEvent : Java.Lang.Object
@@ -280,7 +280,7 @@ namespace Android.Views
         public override void DispatchConfigurationChanged(Configuration newConfig)
         {
             base.DispatchConfigurationChanged(newConfig);
-            foreach (var child in children.ToList()) child.DispatchConfigurationChanged(newConfig);
+            foreach (var child in children.ToList().Where(c => c.Parent == this)) child.DispatchConfigurationChanged(newConfig);
         }
 
         protected override void DispatchDraw(Canvas canvas)
@@ -363,7 +363,6 @@ namespace Android.Widget
     public class TextView : View
     {
         public TextView(Context context) : base(context) { }
-        public string Text { get; set; }
         public string Hint { get; set; }
         public Typeface Typeface { get; set; }
         public float TextSize { get; set; } = 14;
@@ -381,7 +380,7 @@ namespace Android.Widget
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
     }
 
-    public class EditText : TextView { public EditText(Context context) : base(context) { SetSingleLine(true); } }
+    public class EditText : TextView { public EditText(Context context) : base(context) { } }
     public class Button : TextView { public Button(Context context) : base(context) { } }
     public class ImageView : View { public ImageView(Context context) : base(context) { } }
 

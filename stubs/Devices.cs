@@ -64,9 +64,9 @@ namespace Android.Bluetooth
 
 namespace Android.Bluetooth.LE
 {
-    public enum ScanMode { LowPower, Balanced, LowLatency }
+    public enum ScanMode { LowLatency = 2 }
     public enum ScanCallbackType { AllMatches = 1 }
-    public enum ScanFailure { AlreadyStarted = 1, ApplicationRegistrationFailed, InternalError, FeatureUnsupported }
+    public enum ScanFailure { InternalError = 3 }
 
     public class ScanFilter : Java.Lang.Object
     {
@@ -152,7 +152,7 @@ namespace Android.Bluetooth.LE
 
 namespace Android.Locations
 {
-    public enum Availability { OutOfService, TemporarilyUnavailable, Available }
+    public enum Availability { Available = 2 }
 
     public interface ILocationListener { void OnLocationChanged(Location location); }
 

@@ -154,6 +154,12 @@ namespace ZenteRo.Tests
             Assert.Same(player, VideoViewRenderer._mediaPlayer);
             Assert.True(player.IsPlaying);
 
+            Activity.OnConfigurationChanged(new Configuration { Orientation = Android.Content.Res.Orientation.Portrait });
+            Assert.DoesNotContain(video, Root.Children);
+            Assert.True(player.IsPlaying);
+
+            Activity.OnConfigurationChanged(new Configuration { Orientation = Android.Content.Res.Orientation.Landscape });
+            Looper.Drain();
             video.SendReleasePlayer();
             Assert.True(player.IsReleased);
             Assert.False(player.IsPlaying);
