@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Android.OS;
 using Velsazo.Droid;
 using Xamarin.Forms;
@@ -30,6 +31,10 @@ namespace ZenteRo.Tests
             Activity = Android.App.Activity.Launch<MainActivity>();
             Looper.Drain();
         }
+
+        /// <summary>The content of the app's MainPage, and its view with the given StyleId.</summary>
+        protected static AbsoluteLayout Root => (AbsoluteLayout)((ZenteRo.views.MainPage)Application.Current.MainPage).Content;
+        protected static View OnMainPage(string styleId) => Root.Children.Single(c => c.StyleId == styleId);
 
         /// <summary>The element's renderer from the registrar, set to it, with queued work run.</summary>
         protected IVisualElementRenderer Render(VisualElement element)

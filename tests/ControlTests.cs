@@ -37,8 +37,7 @@ namespace ZenteRo.Tests
         [Fact]
         public void FlingOnMainPageOpensAndClosesMenu()
         {
-            var page = (MainPage)Application.Current.MainPage;
-            var menu = ((AbsoluteLayout)page.Content).Children.Single(c => c.StyleId == "menu");
+            var menu = OnMainPage("menu");
 
             Assert.True(Swipe(Activity.ContentView, 100, 410, 600, 400, 100));
             Assert.True(menu.IsVisible);
@@ -49,7 +48,7 @@ namespace ZenteRo.Tests
         [Fact]
         public void SlowOrVerticalMoveLeavesMenu()
         {
-            var menu = ((AbsoluteLayout)((MainPage)Application.Current.MainPage).Content).Children.Single(c => c.StyleId == "menu");
+            var menu = OnMainPage("menu");
 
             Assert.False(Swipe(Activity.ContentView, 100, 400, 600, 400, 60000));
             Assert.False(Swipe(Activity.ContentView, 600, 100, 610, 900, 100));

@@ -25,8 +25,6 @@ namespace ZenteRo.Tests
 {
     public class MediaTests : AppTest
     {
-        AbsoluteLayout Root => (AbsoluteLayout)((MainPage)Application.Current.MainPage).Content;
-
         // ---- J15: PDF ----
 
         [Fact]
