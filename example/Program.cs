@@ -44,7 +44,7 @@ Console.WriteLine($"Receipts at the server: {server.Receipts.Count}");
 static void Print(View view, int depth)
 {
     var element = (view as IVisualElementRenderer)?.Element;
-    var about = element == null ? "" : $" ({element.GetType().Name}{(string.IsNullOrEmpty(element.StyleId) ? "" : " " + element.StyleId)}, {(element.IsVisible ? "visible" : "hidden")})";
+    var about = element == null ? "" : $" ({element.GetType().Name}{(string.IsNullOrEmpty(element.StyleId) ? "" : " " + element.StyleId)}, {(view.Visibility == ViewStates.Visible ? "visible" : "hidden")})";
     Console.WriteLine(new string(' ', depth * 2) + view.GetType().Name + about);
     for (int i = 0; view is ViewGroup group && i < group.ChildCount; i++)
     {

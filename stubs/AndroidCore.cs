@@ -287,8 +287,8 @@ namespace Android.Media
 
     public class MediaPlayer : Java.Lang.Object
     {
-        /// <summary>host: the size of the videos that the player opens.</summary>
-        public static int SourceVideoWidth = 1920, SourceVideoHeight = 1080;
+        /// <summary>host: the size and length (ms) of the videos that the player opens.</summary>
+        public static int SourceVideoWidth = 1920, SourceVideoHeight = 1080, SourceDuration = 120000;
 
         public interface IOnPreparedListener { void OnPrepared(MediaPlayer mp); }
         public class ErrorEventArgs : EventArgs { }
@@ -302,7 +302,7 @@ namespace Android.Media
         public int VideoWidth { get; private set; }
         public int VideoHeight { get; private set; }
         public int CurrentPosition { get; private set; }
-        public int Duration => 0;
+        public int Duration { get; private set; }
         public int AudioSessionId => 1;
 
         public void SetOnPreparedListener(IOnPreparedListener listener) => prepared = listener;
@@ -314,6 +314,7 @@ namespace Android.Media
         {
             VideoWidth = SourceVideoWidth;
             VideoHeight = SourceVideoHeight;
+            Duration = SourceDuration;
             prepared?.OnPrepared(this);
         });
 

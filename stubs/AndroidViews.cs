@@ -185,7 +185,12 @@ namespace Android.Views
         public ViewStates Visibility
         {
             get => visibility;
-            set { visibility = value; OnVisibilityChanged(this, value); }
+            set
+            {
+                if (visibility == value) return;
+                visibility = value;
+                OnVisibilityChanged(this, value);
+            }
         }
 
         protected virtual void OnVisibilityChanged(View changedView, ViewStates visibility) { }
@@ -391,6 +396,8 @@ namespace Android.Widget
         public Drawable ProgressDrawable { get; } = new Drawable();
     }
 
+    public class ListView : ViewGroup { public ListView(Context context) : base(context) { } }
+
     public class RelativeLayout : ViewGroup
     {
         public RelativeLayout(Context context) : base(context) { }
@@ -401,7 +408,21 @@ namespace Android.Widget
 
     public class MediaController : ViewGroup
     {
-        public interface IMediaPlayerControl { }
+        public interface IMediaPlayerControl
+        {
+            int AudioSessionId { get; }
+            int BufferPercentage { get; }
+            int CurrentPosition { get; }
+            int Duration { get; }
+            bool IsPlaying { get; }
+            bool CanPause();
+            bool CanSeekBackward();
+            bool CanSeekForward();
+            void Pause();
+            void SeekTo(int pos);
+            void Start();
+        }
+
         public MediaController(Context context) : base(context) { }
         public bool IsShown { get; private set; }
         public IMediaPlayerControl MediaPlayer { get; private set; }
@@ -410,6 +431,16 @@ namespace Android.Widget
         public void Hide() => IsShown = false;
         public void SetMediaPlayer(IMediaPlayerControl player) => MediaPlayer = player;
         public void SetAnchorView(View view) => Anchor = view;
+
+        /// <summary>host: the play/pause button, and the seek bar (of 1000 steps over the duration) let go at a
+        /// step; both go through the control handed to the controller.</summary>
+        public void PressPlayPause()
+        {
+            if (!MediaPlayer.IsPlaying) MediaPlayer.Start();
+            else if (MediaPlayer.CanPause()) MediaPlayer.Pause();
+        }
+
+        public void SeekBarTo(int progress) => MediaPlayer.SeekTo((int)((long)MediaPlayer.Duration * progress / 1000));
     }
 }
 

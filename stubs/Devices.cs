@@ -154,7 +154,13 @@ namespace Android.Locations
 {
     public enum Availability { Available = 2 }
 
-    public interface ILocationListener { void OnLocationChanged(Location location); }
+    public interface ILocationListener
+    {
+        void OnLocationChanged(Location location);
+        void OnProviderDisabled(string provider);
+        void OnProviderEnabled(string provider);
+        void OnStatusChanged(string provider, Availability status, Android.OS.Bundle extras);
+    }
 
     public class Location : Java.Lang.Object
     {
@@ -177,6 +183,13 @@ namespace Android.Locations
         public Location GetLastKnownLocation(string provider) => LastKnown.TryGetValue(provider, out var location) ? location : null;
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener) => Requests.Add((provider, listener));
         public void RemoveUpdates(ILocationListener listener) => Requests.RemoveAll(r => r.Listener == listener);
+
+        /// <summary>host: the provider switched on; the listeners registered for it are told.</summary>
+        public void Enable(string provider)
+        {
+            EnabledProviders.Add(provider);
+            foreach (var request in Requests.Where(r => r.Provider == provider).ToList()) request.Listener.OnProviderEnabled(provider);
+        }
 
         /// <summary>host: a new fix of its provider.</summary>
         public void Deliver(Location location)

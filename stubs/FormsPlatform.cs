@@ -26,6 +26,7 @@ using XPA = Xamarin.Forms.Platform.Android;
 [assembly: XF.ExportRenderer(typeof(XF.Button), typeof(XPA.ButtonRenderer))]
 [assembly: XF.ExportRenderer(typeof(XF.ProgressBar), typeof(XPA.ProgressBarRenderer))]
 [assembly: XF.ExportRenderer(typeof(XF.WebView), typeof(XPA.WebViewRenderer))]
+[assembly: XF.ExportRenderer(typeof(XF.ListView), typeof(XPA.ListViewRenderer))]
 [assembly: XF.ExportRenderer(typeof(XF.ViewCell), typeof(XPA.ViewCellRenderer))]
 
 namespace Xamarin.Forms
@@ -96,7 +97,7 @@ namespace Xamarin.Forms.Platform.Android
         public TElement NewElement { get; }
     }
 
-    public interface IVisualElementRenderer : IRegisterable
+    public interface IVisualElementRenderer : IRegisterable, IDisposable
     {
         VisualElement Element { get; }
         AView View { get; }
@@ -121,7 +122,8 @@ namespace Xamarin.Forms.Platform.Android
 
     public abstract class PlatformEffect : PlatformEffect<ViewGroup, AView> { }
 
-    /// <summary>Follows the element's properties and renders its logical children as child views.</summary>
+    /// <summary>Follows the element's properties and renders its logical children as child views; a removed
+    /// child's renderer is disposed.</summary>
     public class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer, IEffectControlProvider where TElement : VisualElement
     {
         public VisualElementRenderer(Context context) : base(context) { }
@@ -132,22 +134,34 @@ namespace Xamarin.Forms.Platform.Android
         public void SetElement(VisualElement element)
         {
             var old = Element;
-            if (old != null)
-            {
-                old.PropertyChanged -= ElementPropertyChanged;
-                old.ChildAdded -= ChildAdded;
-                old.ChildRemoved -= ChildRemoved;
-            }
+            Detach();
             Element = (TElement)element;
             element.PropertyChanged += ElementPropertyChanged;
             element.IsPlatformEnabled = true;
             Platform.SetRenderer(element, this);
             OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
+            UpdateVisibility();
             element.EffectControlProvider = this;
             element.ChildAdded += ChildAdded;
             element.ChildRemoved += ChildRemoved;
             foreach (var child in ((IElementController)element).LogicalChildren) ChildAdded(element, new ElementEventArgs(child));
         }
+
+        void Detach()
+        {
+            if (Element == null) return;
+            Element.PropertyChanged -= ElementPropertyChanged;
+            Element.ChildAdded -= ChildAdded;
+            Element.ChildRemoved -= ChildRemoved;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            Detach();
+            base.Dispose(disposing);
+        }
+
+        void UpdateVisibility() => Visibility = Element.IsVisible ? ViewStates.Visible : ViewStates.Invisible;
 
         void ChildAdded(object sender, ElementEventArgs e)
         {
@@ -156,13 +170,16 @@ namespace Xamarin.Forms.Platform.Android
 
         void ChildRemoved(object sender, ElementEventArgs e)
         {
-            if (e.Element is VisualElement child && Platform.GetRenderer(child) is IVisualElementRenderer renderer) RemoveView(renderer.View);
+            if (e.Element is VisualElement child && Platform.GetRenderer(child) is IVisualElementRenderer renderer)
+            {
+                RemoveView(renderer.View);
+                renderer.Dispose();
+            }
         }
 
         void ElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == VisualElement.IsVisibleProperty.PropertyName)
-                Visibility = Element.IsVisible ? ViewStates.Visible : ViewStates.Invisible;
+            if (e.PropertyName == VisualElement.IsVisibleProperty.PropertyName) UpdateVisibility();
             OnElementPropertyChanged(sender, e);
         }
 
@@ -217,6 +234,19 @@ namespace Xamarin.Forms.Platform.Android
     public class ButtonRenderer : ControlRenderer<Button, global::Android.Widget.Button> { public ButtonRenderer(Context context) : base(context) { } }
     public class ProgressBarRenderer : ControlRenderer<ProgressBar, global::Android.Widget.ProgressBar> { public ProgressBarRenderer(Context context) : base(context) { } }
     public class WebViewRenderer : ControlRenderer<WebView, global::Android.Webkit.WebView> { public WebViewRenderer(Context context) : base(context) { } }
+    /// <summary>One row per item, made by the cell renderer the registrar holds for the item's cell.</summary>
+    public class ListViewRenderer : ControlRenderer<ListView, global::Android.Widget.ListView>
+    {
+        public ListViewRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+        {
+            base.OnElementChanged(e);
+            foreach (var cell in ((ITemplatedItemsView<Cell>)e.NewElement).TemplatedItems)
+                Control.AddView(Registrar.Registered.GetHandlerForObject<CellRenderer>(cell).GetCell(cell, null, Control, Context));
+        }
+    }
+
     public class PageRenderer : VisualElementRenderer<Page> { public PageRenderer(Context context) : base(context) { } }
 
     public abstract class CellRenderer : IRegisterable

@@ -42,7 +42,21 @@ namespace Xamarin.Forms.Maps.Android
             OnMapReady(map);
         }
 
-        protected virtual void OnMapReady(GoogleMap map) { }
+        /// <summary>The element's map type is applied once the map is ready and when it changes.</summary>
+        protected virtual void OnMapReady(GoogleMap map) => SetMapType();
+
+        protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == Map.MapTypeProperty.PropertyName && NativeMap != null) SetMapType();
+        }
+
+        void SetMapType() => NativeMap.MapType = Element.MapType switch
+        {
+            MapType.Satellite => GoogleMap.MapTypeSatellite,
+            MapType.Hybrid => GoogleMap.MapTypeHybrid,
+            _ => GoogleMap.MapTypeNormal
+        };
     }
 }
 
@@ -80,7 +94,7 @@ namespace Android.Gms.Maps
 
     public class GoogleMap : Java.Lang.Object
     {
-        public const int MapTypeNone = 0, MapTypeNormal = 1, MapTypeSatellite = 2;
+        public const int MapTypeNone = 0, MapTypeNormal = 1, MapTypeSatellite = 2, MapTypeHybrid = 4;
         public interface IOnCameraIdleListener { void OnCameraIdle(); }
 
         public class MapClickEventArgs : EventArgs { public MapClickEventArgs(LatLng point) { Point = point; } public LatLng Point { get; } }

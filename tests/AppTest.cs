@@ -36,12 +36,12 @@ namespace ZenteRo.Tests
         protected static AbsoluteLayout Root => (AbsoluteLayout)((ZenteRo.views.MainPage)Application.Current.MainPage).Content;
         protected static View OnMainPage(string styleId) => Root.Children.Single(c => c.StyleId == styleId);
 
-        /// <summary>The element's renderer from the registrar, set to it, with queued work run.</summary>
-        protected IVisualElementRenderer Render(VisualElement element)
+        /// <summary>The view put on MainPage's layout, with queued work run, and its renderer.</summary>
+        protected static IVisualElementRenderer Render(View view)
         {
-            var renderer = Platform.CreateRendererWithContext(element, Activity);
+            Root.Children.Add(view);
             Looper.Drain();
-            return renderer;
+            return Platform.GetRenderer(view);
         }
     }
 }

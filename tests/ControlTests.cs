@@ -99,14 +99,20 @@ namespace ZenteRo.Tests
         }
 
         [Fact]
-        public void ViewCellIsRenderedByListItemRenderer()
+        public void ListRowsAreRenderedByListItemRenderer()
         {
-            var cell = (ViewCell)new DataTemplate(() => new ViewCell { View = new Label { Text = "Termin" } }).CreateContent();
+            var list = new Xamarin.Forms.ListView { ItemsSource = new[] { "Termin", "Ort" }, ItemTemplate = new DataTemplate(() =>
+            {
+                var label = new Label();
+                label.SetBinding(Label.TextProperty, ".");
+                return new ViewCell { View = label };
+            }) };
+            var rows = ((ListViewRenderer)Render(list)).Control;
+            var cells = list.TemplatedItems.Cast<ViewCell>().ToList();
 
-            var renderer = Registrar.Registered.GetHandlerForObject<CellRenderer>(cell);
-
-            Assert.IsType<ViewCellListItemRenderer>(renderer);
-            Assert.Same(cell.View, ((IVisualElementRenderer)renderer.GetCell(cell, null, null, Activity)).Element);
+            Assert.All(cells, cell => Assert.IsType<ViewCellListItemRenderer>(Registrar.Registered.GetHandlerForObject<CellRenderer>(cell)));
+            Assert.Equal(cells.Select(c => c.View), Enumerable.Range(0, rows.ChildCount).Select(i => ((IVisualElementRenderer)rows.GetChildAt(i)).Element));
+            Assert.Equal("Ort", ((Label)cells[1].View).Text);
         }
 
         [Fact]

@@ -75,7 +75,7 @@ namespace ZenteRo.Tests
             Assert.Same(icons["a"], icons["c"]);
             Assert.Equal(2, Directory.GetFiles(Path.Combine(Home, ".config", "cache")).Length);
 
-            renderer.Dispose();
+            Root.Children.Remove(map);
             Assert.True(map.IsDisposed);
             Assert.Equal(IntPtr.Zero, icons["a"].Handle);
             Assert.Empty(google.Markers);
@@ -156,8 +156,9 @@ namespace ZenteRo.Tests
         [Fact]
         public void BaseMapOverlayFollowsShowBaseMapAndMapType()
         {
-            var map = new MapViewRender { MapType = MapType.Street };
+            var map = new MapViewRender { MapType = MapType.Satellite };
             var google = Show(map);
+            Assert.Equal(GoogleMap.MapTypeSatellite, google.MapType);
 
             map.ShowBaseMap = true;
             Assert.Equal(GoogleMap.MapTypeNone, google.MapType);
@@ -166,12 +167,15 @@ namespace ZenteRo.Tests
 
             map.ShowBaseMap = false;
             Assert.Empty(google.TileOverlays);
-            Assert.Equal(GoogleMap.MapTypeNormal, google.MapType);
+            Assert.Equal(GoogleMap.MapTypeSatellite, google.MapType);
 
             map.ShowBaseMap = true;
-            map.MapType = MapType.Satellite;
+            map.MapType = MapType.Street;
             Assert.Empty(google.TileOverlays);
-            Assert.Equal(GoogleMap.MapTypeSatellite, google.MapType);
+            Assert.Equal(GoogleMap.MapTypeNormal, google.MapType);
+            map.MapType = MapType.Hybrid;
+            Assert.Equal(GoogleMap.MapTypeHybrid, google.MapType);
+            Assert.Equal(GoogleMap.MapTypeNone, Show(new MapViewRender { MapType = MapType.Satellite, ShowBaseMap = true }).MapType);
         }
 
         [Fact]

@@ -90,7 +90,7 @@ namespace ZenteRo.Tests
             scanner.IsVisible = false;
             Assert.False(camera.IsScanning);
             scanner.IsVisible = true;
-            renderer.Dispose();
+            Root.Children.Remove(scanner);
             Assert.False(camera.IsScanning);
         }
 
@@ -126,7 +126,8 @@ namespace ZenteRo.Tests
         public void VideoPlaysFittedGoesFullScreenAndIsReleased()
         {
             Activity.RequestedOrientation = ScreenOrientation.Portrait;
-            var (video, renderer) = PlayVideo(new StackLayout());
+            var holder = new StackLayout();
+            var (video, renderer) = PlayVideo(holder);
             var player = VideoViewRenderer._mediaPlayer;
             var texture = (TextureView)renderer.Control.GetChildAt(0);
             var controller = (MediaController)typeof(VideoViewRenderer).GetField("_mediaController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(renderer);
@@ -142,6 +143,11 @@ namespace ZenteRo.Tests
             Assert.True(controller.IsShown);
             video.SendScrollTo();
             Assert.False(controller.IsShown);
+            controller.PressPlayPause();
+            Assert.False(player.IsPlaying);
+            controller.PressPlayPause();
+            controller.SeekBarTo(350);
+            Assert.Equal((true, 42000), (player.IsPlaying, player.CurrentPosition));
 
             Resources.System.DisplayMetrics.WidthPixels = 1920;
             Resources.System.DisplayMetrics.HeightPixels = 1080;
@@ -152,12 +158,20 @@ namespace ZenteRo.Tests
             Assert.Same(player, VideoViewRenderer._mediaPlayer);
             Assert.True(player.IsPlaying);
 
+            var surface = player.Surface;
+            (Resources.System.DisplayMetrics.WidthPixels, Resources.System.DisplayMetrics.HeightPixels) = (1080, 1920);
             Activity.OnConfigurationChanged(new Configuration { Orientation = Android.Content.Res.Orientation.Portrait });
-            Assert.DoesNotContain(video, Root.Children);
+            Looper.Drain();
+            renderer = (VideoViewRenderer)Platform.GetRenderer(video);
+            Assert.Same(holder, video.Parent);
+            Assert.Equal((1080, 607), (renderer.Control.LayoutParameters.Width, renderer.Control.LayoutParameters.Height));
+            Assert.Same(player, VideoViewRenderer._mediaPlayer);
             Assert.True(player.IsPlaying);
+            Assert.NotSame(surface, player.Surface);
 
             Activity.OnConfigurationChanged(new Configuration { Orientation = Android.Content.Res.Orientation.Landscape });
             Looper.Drain();
+            Assert.Same(Root, video.Parent);
             video.SendReleasePlayer();
             Assert.True(player.IsReleased);
             Assert.False(player.IsPlaying);
@@ -253,7 +267,7 @@ namespace ZenteRo.Tests
             Assert.Equal("resume", view.Lifecycle.Last());
             Assert.Contains(locations.Requests, r => r.Listener == renderer);
 
-            renderer.Dispose();
+            Root.Children.Remove(ar);
             Assert.Equal(new[] { "pause", "destroy" }, view.Lifecycle.TakeLast(2));
             Assert.DoesNotContain(locations.Requests, r => r.Listener == renderer);
             view.SendJSONObject("{\"name\":\"markerselected\",\"id\":\"0\"}");
@@ -268,11 +282,12 @@ namespace ZenteRo.Tests
             Assert.Contains((LocationManager.NetworkProvider, (ILocationListener)renderer), locations.Requests);
             Assert.Empty(Activity.Alerts);
 
+            ArchitectView view = null;
             foreach (var ok in new[] { false, true })
             {
                 Locations();
                 Activity.Alerts.Clear();
-                Render(Ar(new List<string>()));
+                view = (ArchitectView)((WikitudeRenderer)Render(Ar(new List<string>()))).Control;
                 Looper.Drain(() => Activity.Alerts.Any());
                 var alert = Activity.Alerts.Single();
                 Assert.Equal((AppResourceTexts.dlgTitleGps, AppResourceTexts.dlgErrEnableGps), (alert.Title, alert.Message));
@@ -280,6 +295,12 @@ namespace ZenteRo.Tests
                 Looper.Drain();
                 Assert.Equal(ok ? 1 : 0, Activity.StartedActivities.Count(i => i.Action == Android.Provider.Settings.ActionLocationSourceSettings));
             }
+
+            locations.LastKnown[LocationManager.GpsProvider] = new Location(LocationManager.GpsProvider) { Latitude = 48.1, Longitude = 11.5, Accuracy = 5 };
+            locations.Enable(LocationManager.GpsProvider);
+            Assert.Equal((48.1, 11.5, 5f), view.Location);
+            locations.Deliver(new Location(LocationManager.GpsProvider) { Latitude = 48.2, Longitude = 11.6, Accuracy = 4 });
+            Assert.Equal((48.2, 11.6, 4f), view.Location);
         }
 
         [Fact]

@@ -214,9 +214,9 @@ namespace ZenteRo.Shared
 							// frame type
 							if (scanRecord[i + 2] == 0x00)
 							{
-								// ORing with -0x100 sign-extends the unsigned byte, e.g. 0xEE
-								// gives -18 dBm.
-								int powerLevel = (-(0x100) | scanRecord[i + 3]);
+								// The TX power is a signed byte, e.g. 0xEE gives -18 dBm and
+								// 0x05 gives 5 dBm.
+								int powerLevel = (sbyte)scanRecord[i + 3];
 								// service data
 								byte[] shortId8 = Arrays.CopyOfRange(scanRecord, i + 14, i + 20);
 								StringBuilder sb = new StringBuilder(shortId8.Length * 2);
@@ -338,9 +338,8 @@ namespace ZenteRo.Shared
                 {
                     case 0x00:
                         string beaconId = Beacon.GetInstanceId(shortId8);
-                        // Byte 1 is the signed TX power; see the sign extension in the legacy
-                        // callback.
-                        int powerLevel = (-(0x100) | (int)shortId8[1]);
+                        // Byte 1 is the signed TX power, as in the legacy callback.
+                        int powerLevel = (sbyte)shortId8[1];
                         // frame Type UID
                         if (!BeaconList.ContainsKey(mac))
                         {

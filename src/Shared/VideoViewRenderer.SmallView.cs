@@ -1,15 +1,18 @@
+using Xamarin.Forms;
+
 namespace ZenteRo.Shared
 {
 	public partial class VideoViewRenderer
 	{
 		/// <summary>
-		/// Back from full screen: the copy in MainPage's layout is removed and the player keeps playing.
+		/// Back from full screen: the element moves from MainPage's layout back into the layout it came
+		/// from, and the player keeps playing.
 		/// </summary>
 		void AddSmallView()
 		{
-			// Must be set before the view is removed so OnSurfaceTextureDestroyed keeps the player.
+			// Must be set before the view is moved so OnSurfaceTextureDestroyed keeps the player.
 			layoutChanged = true;
-			RemoveFullScreenView();
+			(_wsInsideView as Layout<View>)?.Children.Add(_ws);
 		}
 	}
 }
