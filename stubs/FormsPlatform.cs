@@ -234,6 +234,7 @@ namespace Xamarin.Forms.Platform.Android
     public class ButtonRenderer : ControlRenderer<Button, global::Android.Widget.Button> { public ButtonRenderer(Context context) : base(context) { } }
     public class ProgressBarRenderer : ControlRenderer<ProgressBar, global::Android.Widget.ProgressBar> { public ProgressBarRenderer(Context context) : base(context) { } }
     public class WebViewRenderer : ControlRenderer<WebView, global::Android.Webkit.WebView> { public WebViewRenderer(Context context) : base(context) { } }
+
     /// <summary>One row per item, made by the cell renderer the registrar holds for the item's cell.</summary>
     public class ListViewRenderer : ControlRenderer<ListView, global::Android.Widget.ListView>
     {
