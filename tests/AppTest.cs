@@ -32,9 +32,10 @@ namespace ZenteRo.Tests
             Looper.Drain();
         }
 
-        /// <summary>The content of the app's MainPage, and its view with the given StyleId.</summary>
+        /// <summary>The content of the app's MainPage, its view with the given StyleId, and that view's native visibility.</summary>
         protected static AbsoluteLayout Root => (AbsoluteLayout)((ZenteRo.views.MainPage)Application.Current.MainPage).Content;
         protected static View OnMainPage(string styleId) => Root.Children.Single(c => c.StyleId == styleId);
+        protected static Android.Views.ViewStates OnScreen(string styleId) => Platform.GetRenderer(OnMainPage(styleId)).View.Visibility;
 
         /// <summary>The view put on MainPage's layout, with queued work run, and its renderer.</summary>
         protected static IVisualElementRenderer Render(View view)

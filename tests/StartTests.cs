@@ -19,7 +19,7 @@ namespace ZenteRo.Tests
             Assert.IsType<AbsoluteLayout>(((MainPage)page.Element).Content);
             Assert.Equal(1, ((ViewGroup)page).ChildCount);
             Assert.True(page.View.IsAttachedToWindow);
-            Assert.All(new[] { "menu", "badge" }, id => Assert.Equal(ViewStates.Invisible, Platform.GetRenderer(OnMainPage(id)).View.Visibility));
+            Assert.All(new[] { "menu", "badge" }, id => Assert.Equal(ViewStates.Invisible, OnScreen(id)));
 
             Assert.Equal(2, LayoutSettings.appDisplayDensity);
             Assert.Equal(540, LayoutSettings.appContainerWidth);
