@@ -104,7 +104,25 @@ namespace Android.Content.Res
         {
             var path = Path.Combine(Root, fileName);
             if (!File.Exists(path)) throw new Java.IO.FileNotFoundException(fileName);
-            return File.OpenRead(path);
+            return new AssetStream(File.OpenRead(path));
+        }
+
+        /// <summary>As Xamarin.Android's stream over a Java InputStream: it reads, but cannot seek or tell its Length.</summary>
+        sealed class AssetStream : Stream
+        {
+            readonly Stream file;
+            public AssetStream(Stream file) { this.file = file; }
+            public override bool CanRead => true;
+            public override bool CanSeek => false;
+            public override bool CanWrite => false;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+            public override int Read(byte[] buffer, int offset, int count) => file.Read(buffer, offset, count);
+            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
+            public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
+            public override void Flush() { }
+            protected override void Dispose(bool disposing) { if (disposing) file.Dispose(); base.Dispose(disposing); }
         }
     }
 }
@@ -207,9 +225,9 @@ namespace Android.App
             return activity;
         }
 
-        /// <summary>host: the activity goes to the background and comes back.</summary>
-        public void Pause() => OnPause();
-        public void Resume() => OnResume();
+        /// <summary>host: the activity goes to the background (its window stops) and comes back.</summary>
+        public void Pause() { OnPause(); ContentView?.SetWindowStopped(true); }
+        public void Resume() { OnResume(); ContentView?.SetWindowStopped(false); }
 
         public void SetContentView(View view)
         {
@@ -306,7 +324,7 @@ namespace Android.Media
         public int AudioSessionId => 1;
 
         public void SetOnPreparedListener(IOnPreparedListener listener) => prepared = listener;
-        public void SetSurface(Android.Views.Surface surface) => Surface = surface;
+        public void SetSurface(Android.Views.Surface surface) => Surface = IsReleased ? throw new Java.Lang.IllegalStateException() : surface;
         public void SetDataSource(Context context, Android.Net.Uri uri) => DataSource = uri;
 
         /// <summary>Reports OnPrepared through the main queue.</summary>

@@ -74,7 +74,9 @@ namespace Android.Graphics
         public int Height { get; }
         public bool IsRecycled { get; private set; }
         public void Recycle() => IsRecycled = true;
-        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => new Bitmap(dstWidth, dstHeight);
+        /// <summary>As Android: the source itself when it has the size asked for.</summary>
+        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
+            => src.Width == dstWidth && src.Height == dstHeight ? src : new Bitmap(dstWidth, dstHeight);
     }
 
     public static class BitmapFactory
@@ -156,7 +158,12 @@ namespace Android.Views
             => new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action, x = x, y = y };
     }
 
-    public class Surface : Java.Lang.Object { public Surface(SurfaceTexture surfaceTexture) { } }
+    public class Surface : Java.Lang.Object
+    {
+        public Surface(SurfaceTexture surfaceTexture) { }
+        public bool IsReleased { get; private set; }
+        public void Release() => IsReleased = true;
+    }
 
     public class View : Java.Lang.Object
     {
@@ -213,6 +220,9 @@ namespace Android.Views
 
         protected virtual void OnAttachedToWindow() { }
         protected virtual void OnDetachedFromWindow() { }
+
+        /// <summary>The window stops in the background (its hardware resources are destroyed) or starts again.</summary>
+        internal virtual void SetWindowStopped(bool stopped) { }
 
         public virtual void DispatchConfigurationChanged(Configuration newConfig) => OnConfigurationChanged(newConfig);
         protected virtual void OnConfigurationChanged(Configuration newConfig) { }
@@ -282,6 +292,11 @@ namespace Android.Views
             foreach (var child in children.ToList()) child.DispatchAttached(attached);
         }
 
+        internal override void SetWindowStopped(bool stopped)
+        {
+            foreach (var child in children.ToList()) child.SetWindowStopped(stopped);
+        }
+
         public override void DispatchConfigurationChanged(Configuration newConfig)
         {
             base.DispatchConfigurationChanged(newConfig);
@@ -331,7 +346,7 @@ namespace Android.Views
     }
 
     /// <summary>Its surface becomes available (through the main queue) once attached, and is destroyed
-    /// when detached.</summary>
+    /// when detached; likewise when its window stops and starts again.</summary>
     public class TextureView : View
     {
         public interface ISurfaceTextureListener
@@ -357,6 +372,11 @@ namespace Android.Views
             var destroyed = texture;
             texture = null;
             SurfaceTextureListener?.OnSurfaceTextureDestroyed(destroyed);
+        }
+
+        internal override void SetWindowStopped(bool stopped)
+        {
+            if (stopped) OnDetachedFromWindow(); else OnAttachedToWindow();
         }
     }
 }
@@ -448,7 +468,11 @@ namespace Android.Webkit
 {
     public interface IValueCallback { void OnReceiveValue(Java.Lang.Object value); }
 
-    public class WebSettings { public bool AllowUniversalAccessFromFileURLs { get; set; } }
+    public class WebSettings
+    {
+        public bool AllowUniversalAccessFromFileURLs { get; set; }
+        public bool AllowFileAccessFromFileURLs { get; set; }
+    }
 
     public class WebView : Android.Views.View
     {

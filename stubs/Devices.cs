@@ -269,7 +269,8 @@ namespace Wikitude.Architect
         public void OnResume() => Lifecycle.Add("resume");
         public void OnPause() => Lifecycle.Add("pause");
         public void OnDestroy() => Lifecycle.Add("destroy");
-        public void CallJavascript(string js) => JavaScript.Add(js);
+        /// <summary>Runs in the loaded world; before a world is loaded the call is lost.</summary>
+        public void CallJavascript(string js) { if (World != null) JavaScript.Add(js); }
         public void SetLocation(double lat, double lon, float accuracy) => Location = (lat, lon, accuracy);
 
         /// <summary>Loads the world from the app's assets; a missing one throws.</summary>

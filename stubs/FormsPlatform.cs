@@ -123,7 +123,7 @@ namespace Xamarin.Forms.Platform.Android
     public abstract class PlatformEffect : PlatformEffect<ViewGroup, AView> { }
 
     /// <summary>Follows the element's properties and renders its logical children as child views; a removed
-    /// child's renderer is disposed.</summary>
+    /// child's renderer is disposed, and so are the children's when the renderer is.</summary>
     public class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer, IEffectControlProvider where TElement : VisualElement
     {
         public VisualElementRenderer(Context context) : base(context) { }
@@ -157,6 +157,8 @@ namespace Xamarin.Forms.Platform.Android
 
         protected override void Dispose(bool disposing)
         {
+            if (Element != null)
+                foreach (var child in ((IElementController)Element).LogicalChildren) ChildRemoved(Element, new ElementEventArgs(child));
             Detach();
             base.Dispose(disposing);
         }

@@ -20,6 +20,7 @@ namespace Java.Lang
     public class Throwable : System.Exception { public Throwable(string message = null) : base(message) { } }
     public class Exception : Throwable { public Exception(string message = null) : base(message) { } }
     public class RuntimeException : Exception { public RuntimeException(string message = null) : base(message) { } }
+    public class IllegalStateException : RuntimeException { public IllegalStateException(string message = null) : base(message) { } }
     public class Error : Throwable { }
     public class OutOfMemoryError : Error { }
 

@@ -133,7 +133,7 @@ namespace Android.Gms.Maps
 
         public Polyline AddPolyline(PolylineOptions options)
         {
-            var line = new Polyline { Points = options.Points.ToList() };
+            var line = new Polyline(this) { Points = options.Points.ToList() };
             Polylines.Add(line);
             return line;
         }
@@ -179,7 +179,9 @@ namespace Android.Gms.Maps.Model
         public const float HueRed = 0, HueGreen = 120;
         public static BitmapDescriptor DefaultMarker() => new BitmapDescriptor { Hue = HueRed };
         public static BitmapDescriptor DefaultMarker(float hue) => new BitmapDescriptor { Hue = hue };
-        public static BitmapDescriptor FromBitmap(Android.Graphics.Bitmap image) => new BitmapDescriptor { Width = image.Width, Height = image.Height };
+        /// <summary>As Google Maps: a recycled bitmap cannot be handed over.</summary>
+        public static BitmapDescriptor FromBitmap(Android.Graphics.Bitmap image)
+            => image.IsRecycled ? throw new Java.Lang.IllegalStateException("Can't parcel a recycled bitmap") : new BitmapDescriptor { Width = image.Width, Height = image.Height };
     }
 
     public class MarkerOptions : Java.Lang.Object
@@ -229,6 +231,9 @@ namespace Android.Gms.Maps.Model
 
     public class Polyline : Java.Lang.Object
     {
+        readonly GoogleMap map;
+        internal Polyline(GoogleMap map) { this.map = map; }
+        public void Remove() => map.Polylines.Remove(this);
         public List<LatLng> Points { get; internal set; }
         public int Color { get; set; }
         public float Width { get; set; }

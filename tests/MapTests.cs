@@ -64,16 +64,17 @@ namespace ZenteRo.Tests
         {
             var map = new MapViewRender();
             var google = Show(map);
-            string wide = Png("wide.png", 200, 100), tall = Png("tall.png", 100, 200);
+            string wide = Png("wide.png", 200, 100), tall = Png("tall.png", 100, 200), fitting = Png("fitting.png", 100, 50);
 
-            map.pinData = new List<mapViewDataPin> { Pin(52.5, 13.4, "a", wide), Pin(48.1, 11.5, "b", tall), Pin(50.1, 8.6, "c", wide) };
+            map.pinData = new List<mapViewDataPin> { Pin(52.5, 13.4, "a", wide), Pin(48.1, 11.5, "b", tall), Pin(50.1, 8.6, "c", wide), Pin(51, 7, "d", fitting) };
             Android.OS.Looper.Drain(() => google.Markers.All(m => m.Icon.Width > 0));
 
             var icons = google.Markers.ToDictionary(m => m.Title, m => m.Icon);
             Assert.Equal((100, 50), (icons["a"].Width, icons["a"].Height));
             Assert.Equal((50, 100), (icons["b"].Width, icons["b"].Height));
             Assert.Same(icons["a"], icons["c"]);
-            Assert.Equal(2, Directory.GetFiles(Path.Combine(Home, ".config", "cache")).Length);
+            Assert.Equal((100, 50), (icons["d"].Width, icons["d"].Height));
+            Assert.Equal(3, Directory.GetFiles(Path.Combine(Home, ".config", "cache")).Length);
 
             Root.Children.Remove(map);
             Assert.True(map.IsDisposed);
@@ -114,6 +115,11 @@ namespace ZenteRo.Tests
             Assert.Equal(new[] { new LatLng(52.5, 13.4), new LatLng(52.6, 13.5) }, line.Points);
             Assert.Equal((int)Xamarin.Forms.Color.Blue.ToAndroid(), line.Color);
             Assert.Equal((3f, 1000f), (line.Width, line.ZIndex));
+
+            map.routesData = new List<List<mapViewDataPin>> { new List<mapViewDataPin> { Pin(1, 1), Pin(2, 2) } };
+            Assert.Equal(new[] { new LatLng(1, 1), new LatLng(2, 2) }, google.Polylines.Single().Points);
+            map.routesData = new List<List<mapViewDataPin>>();
+            Assert.Empty(google.Polylines.SelectMany(p => p.Points));
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace ZenteRo.Tests
             Assert.StartsWith("thePDFDocument.pdf", Path.GetFileName(file));
             Assert.Equal("%PDF-1.4", File.ReadAllText(file));
             Assert.Equal("file:///android_asset/pdfjs/web/viewer.html?file=" + file, control.Url);
-            Assert.True(control.Settings.AllowUniversalAccessFromFileURLs);
+            Assert.Equal((true, false), (control.Settings.AllowFileAccessFromFileURLs, control.Settings.AllowUniversalAccessFromFileURLs));
         }
 
         [Fact]
@@ -203,9 +203,22 @@ namespace ZenteRo.Tests
             var (video, renderer) = PlayVideo(holder);
             var player = VideoViewRenderer._mediaPlayer;
 
+            Activity.Pause();
+            Assert.True(player.IsReleased);
+            Activity.Resume();
+            Looper.Drain(() => VideoViewRenderer._mediaPlayer?.IsPlaying == true);
+            Assert.NotSame(player, player = VideoViewRenderer._mediaPlayer);
+            foreach (var turn in new[] { Android.Content.Res.Orientation.Landscape, Android.Content.Res.Orientation.Portrait })
+            {
+                Activity.OnConfigurationChanged(new Configuration { Orientation = turn });
+                Looper.Drain();
+            }
+            Assert.True(VideoViewRenderer._mediaPlayer == player && player.IsPlaying);
+
             Root.Children.Remove(holder);
 
             Assert.True(player.IsReleased);
+            Assert.Null(VideoViewRenderer._wsInsideView);
             Assert.False(Activity.Window.Flags.HasFlag(WindowManagerFlags.KeepScreenOn));
             video.SendReleasePlayer();
         }

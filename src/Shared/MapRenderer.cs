@@ -111,6 +111,7 @@ namespace ZenteRo.Shared
         }
 
         TileOverlay mSelectedTileOverlay;
+        Android.Gms.Maps.Model.Polyline Routeline;
 
         public static float shouldCluster_zoom = 0;
 
@@ -299,14 +300,15 @@ namespace ZenteRo.Shared
                     if (e.PropertyName == "routesData" && nativeMap.routesData != null)
                     {
                         PolylineOptions options = new PolylineOptions();
-                        // Only the first route is drawn. Each routesData change adds a new
-                        // polyline without removing the earlier ones.
-                        foreach (mapViewDataPin x in nativeMap.routesData[0])
+                        // Only the first route is drawn, and it replaces the line drawn before; an
+                        // empty routesData leaves no route.
+                        foreach (mapViewDataPin x in nativeMap.routesData.Take(1).SelectMany(r => r))
                         {
                             options.Add(new LatLng(x.Latitude, x.Longitude));
                         }
                         
-                        Android.Gms.Maps.Model.Polyline Routeline = NativeMap.AddPolyline(options);
+                        Routeline?.Remove();
+                        Routeline = NativeMap.AddPolyline(options);
                         Routeline.Color = Xamarin.Forms.Color.Blue.ToAndroid();
                         Routeline.Width = 3;
                         Routeline.ZIndex = 1000;
@@ -440,9 +442,9 @@ namespace ZenteRo.Shared
                 }
                 var scaledBmp = Bitmap.CreateScaledBitmap(bmp, finalWidth, finalHeight, true);
                 // Both bitmaps are recycled once the descriptor has been built from the scaled
-                // copy.
-                bmp.Recycle();
+                // copy, which is bmp itself when bmp already has the final size.
                 BitmapDescriptor res = BitmapDescriptorFactory.FromBitmap(scaledBmp);
+                bmp.Recycle();
                 scaledBmp.Recycle();
                 return res;
             }
@@ -583,7 +585,7 @@ namespace ZenteRo.Shared
             try{
             var temp = urlProvider.GetTileUrl(x, y, zoom);
             iStream = mAssets.Open(getTileFilename(x, y, zoom));
-            byte[] res = new byte[iStream.Length];
+            byte[] res;
                 using (var memoryStream = new System.IO.MemoryStream())
                 {
                     iStream.CopyTo(memoryStream);

@@ -23,6 +23,7 @@ namespace ZenteRo.Shared
 		private WebClient _webClient = new WebClient();
 		public PdfWebViewRenderer(Context context) : base(context)
 		{
+			_webClient.DownloadDataCompleted += OnPDFDownloadCompleted;
 		}
 
 		protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
@@ -32,7 +33,7 @@ namespace ZenteRo.Shared
 			{
 				_pdfURL = (Element as PdfWebViewRender).Uri;
 				DownloadPDFDocument();
-				Control.Settings.AllowUniversalAccessFromFileURLs = true;
+				Control.Settings.AllowFileAccessFromFileURLs = true;
 
 			}
 		}
@@ -55,7 +56,6 @@ namespace ZenteRo.Shared
 					File.Delete(file);
 				}
 			}
-			_webClient.DownloadDataCompleted += OnPDFDownloadCompleted;
 			var uri = new Uri(_pdfURL);
 			_webClient.DownloadDataAsync(uri);
 		}
@@ -75,7 +75,7 @@ namespace ZenteRo.Shared
 					Device.BeginInvokeOnMainThread(() => {
 						try{
 							// Opens the file in the bundled pdf.js viewer;
-							// AllowUniversalAccessFromFileURLs lets that page read the local file.
+							// AllowFileAccessFromFileURLs lets that page read the local file.
 							Control.LoadUrl(string.Format("file:///android_asset/pdfjs/web/viewer.html?file={0}", _pdfFilePath));
 						}catch(Exception){
 							

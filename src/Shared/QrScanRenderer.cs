@@ -101,6 +101,7 @@ namespace ZenteRo.Shared
                     // same surface.
                     if (!isScanning)
                     {
+                        isScanning = true;
                         scanView.StartScanning((ZXing.Result result) =>
                         {
                             ScanResultHandler(result);

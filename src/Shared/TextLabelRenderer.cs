@@ -65,7 +65,7 @@ namespace ZenteRo.Shared
 		            break;
 
 		        case TextLabel.FontStyle.FontAwesomeLightAccent:
-		            fontName = "Font Awesome 5 Pro-Regular-400.otf";
+		            fontName = "Font Awesome 5 Pro-Light-300.otf";
 		            break;
 
 		        case TextLabel.FontStyle.FontAwesomeSolid:
@@ -73,7 +73,7 @@ namespace ZenteRo.Shared
 		            break;
 
 		        case TextLabel.FontStyle.FontAwesomeRegularAccent:
-		            fontName = "Font Awesome 5 Pro-Light-300.otf";
+		            fontName = "Font Awesome 5 Pro-Regular-400.otf";
 		            break;
 
 		        case TextLabel.FontStyle.Campton:

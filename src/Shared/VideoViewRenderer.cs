@@ -133,6 +133,7 @@ namespace ZenteRo.Shared
 			// reloading.
 			if (_mediaPlayer == null)
 			{
+				disposePlayer = false;
 				_mediaPlayer = new MediaPlayer();
 				_mediaPlayer.SetOnPreparedListener(this);
 				_mediaPlayer.Error += _mediaPlayer_Error;
@@ -159,13 +160,17 @@ namespace ZenteRo.Shared
 		{
 			((Android.App.Activity)Context).Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
 			// layoutChanged is true when the surface goes away because the view is moving to or
-			// from full screen; the player is then kept alive.
+			// from full screen; the player is then kept alive. Otherwise the released player leaves
+			// the shared field, so a later surface (back from the background) starts a new one.
 			if (!layoutChanged && _mediaPlayer != null)
 			{
 				_mediaPlayer.Stop();
 				_mediaPlayer.Release();
 				disposePlayer = true;
+				_mediaPlayer = null;
+				playerAlreadyLoaded = false;
 			}
+			this.surface?.Release();
 			layoutChanged = false;
 			// With false, the TextureView does not release the SurfaceTexture itself.
 			return false;
@@ -179,7 +184,7 @@ namespace ZenteRo.Shared
 			// torn down during a layout move leaves the shared player intact.
 			if (disposePlayer)
 			{
-				if (_mediaPlayer != null)
+				if (_wsInsideView != null)
 				{
 					layoutChanged = false;
 					_mediaPlayer = null;

@@ -195,14 +195,14 @@ namespace ZenteRo.Shared
                         architectView = new ArchitectView(Context);
                         architectView.AddArchitectJavaScriptInterfaceListener(this);
                         SetNativeControl(architectView);
-                        // OnCreate must come before the JavaScript call, OnPostCreate and Load,
-                        // following the ArchitectView lifecycle.
+                        // OnCreate must come before OnPostCreate and Load, following the
+                        // ArchitectView lifecycle; the JavaScript call needs the loaded world.
                         architectView.OnCreate(startupConfiguration);
 
-                        architectView.CallJavascript("assignPins(" + ((WikitudeRender)Element).JsonPins + ");");
                         
                         architectView.OnPostCreate();
                         architectView.Load(WIKITUDE_WORLD);
+                        architectView.CallJavascript("assignPins(" + ((WikitudeRender)Element).JsonPins + ");");
                         architectView.OnResume();
 
                         // When neither provider is enabled, the user is offered the system
