@@ -161,8 +161,7 @@ namespace Android.Views
     public class Surface : Java.Lang.Object
     {
         public Surface(SurfaceTexture surfaceTexture) { }
-        public bool IsReleased { get; private set; }
-        public void Release() => IsReleased = true;
+        public void Release() { }
     }
 
     public class View : Java.Lang.Object
