@@ -218,7 +218,7 @@ namespace ZenteRo.Tests
             Root.Children.Remove(holder);
 
             Assert.True(player.IsReleased);
-            Assert.Null(VideoViewRenderer._wsInsideView);
+            Assert.Null(VideoViewRenderer._videoElementParent);
             Assert.False(Activity.Window.Flags.HasFlag(WindowManagerFlags.KeepScreenOn));
             video.SendReleasePlayer();
         }

@@ -22,14 +22,14 @@ namespace ZenteRo.Droid
 
         protected override void OnElementChanged(ElementChangedEventArgs<ExtendedFrame> e)
         {
-            var genericButton = e.NewElement;
+            var frame = e.NewElement;
 
             _normal = new GradientDrawable();
             // NewElement is read without a null check, so this throws when the element is
             // detached.
-            _normal.SetColor(genericButton.BackgroundColor.ToAndroid());
-            _normal.SetStroke(genericButton.BorderWidth, genericButton.OutlineColor.ToAndroid());
-            _normal.SetCornerRadius((float)genericButton.BorderRadius);
+            _normal.SetColor(frame.BackgroundColor.ToAndroid());
+            _normal.SetStroke(frame.BorderWidth, frame.OutlineColor.ToAndroid());
+            _normal.SetCornerRadius((float)frame.BorderRadius);
 
             Background = _normal;
 

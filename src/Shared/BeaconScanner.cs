@@ -218,9 +218,9 @@ namespace ZenteRo.Shared
 								// 0x05 gives 5 dBm.
 								int powerLevel = (sbyte)scanRecord[i + 3];
 								// service data
-								byte[] shortId8 = Arrays.CopyOfRange(scanRecord, i + 14, i + 20);
-								StringBuilder sb = new StringBuilder(shortId8.Length * 2);
-								foreach (byte b in shortId8)
+								byte[] shortId = Arrays.CopyOfRange(scanRecord, i + 14, i + 20);
+								StringBuilder sb = new StringBuilder(shortId.Length * 2);
+								foreach (byte b in shortId)
 								{
 									// Two lowercase hex digits per byte give a 12-character id.
 									sb.AppendFormat("{0:x2}", b);
@@ -314,13 +314,13 @@ namespace ZenteRo.Shared
 
             private void processResult(ScanResult result)
             {
-                byte[] shortId8 = null;
+                byte[] serviceData = null;
                 // Null when the advertisement has no data for the Eddystone UUID; such results are
                 // ignored.
-                shortId8 = result.ScanRecord.GetServiceData(BeaconScanner.UID_SERVICE);
+                serviceData = result.ScanRecord.GetServiceData(BeaconScanner.UID_SERVICE);
 
 
-                if (shortId8 == null)
+                if (serviceData == null)
                 {
                     return;
                 }
@@ -331,15 +331,15 @@ namespace ZenteRo.Shared
 
 
                 // Byte 0 of the service data is the frame type: 0x00 UID, 0x20 telemetry.
-                byte frameType = shortId8[0];
+                byte frameType = serviceData[0];
 
                 Beacon updatedbeacon = null;
                 switch (frameType)
                 {
                     case 0x00:
-                        string beaconId = Beacon.GetInstanceId(shortId8);
+                        string beaconId = Beacon.GetInstanceId(serviceData);
                         // Byte 1 is the signed TX power, as in the legacy callback.
-                        int powerLevel = (sbyte)shortId8[1];
+                        int powerLevel = (sbyte)serviceData[1];
                         // frame Type UID
                         if (!BeaconList.ContainsKey(mac))
                         {
@@ -365,7 +365,7 @@ namespace ZenteRo.Shared
                             {
                                 // Offset 2 here matches the service-data layout, unlike the
                                 // raw-record offset used in the legacy callback.
-                                updatedbeacon.SetBattery(shortId8, true, 0x02);
+                                updatedbeacon.SetBattery(serviceData, true, 0x02);
                                
                             }
                         }

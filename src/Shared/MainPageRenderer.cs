@@ -24,10 +24,10 @@ namespace ZenteRo.Shared
         {
             _listener = new GridGestureListener();
             _detector = new GestureDetector(context, _listener);
-            _listener.OnGridFling += _listener_OnMyFling;
+            _listener.OnGridFling += _listener_OnGridFling;
         }
 
-        private bool _listener_OnMyFling(Xamarin.Forms.Point firstTouch, Xamarin.Forms.Point currentTouch, float velocityX, float velocityY)
+        private bool _listener_OnGridFling(Xamarin.Forms.Point firstTouch, Xamarin.Forms.Point currentTouch, float velocityX, float velocityY)
         {
             // Converts pixel coordinates to density-independent units, e.g. 300 px at density 2
             // becomes 150.

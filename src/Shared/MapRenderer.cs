@@ -100,7 +100,7 @@ namespace ZenteRo.Shared
         }
 
         private ClusterManager m_ClusterManager;
-        MapViewRender nativeMap;
+        MapViewRender formsMap;
         Marker mapMarker;
         Dictionary<ClusterItem, mapViewDataPin> markers;
         Dictionary<string, BitmapDescriptor> bitmaps;
@@ -111,7 +111,7 @@ namespace ZenteRo.Shared
         }
 
         TileOverlay mSelectedTileOverlay;
-        Android.Gms.Maps.Model.Polyline Routeline;
+        Android.Gms.Maps.Model.Polyline routeLine;
 
         public static float shouldCluster_zoom = 0;
 
@@ -135,10 +135,10 @@ namespace ZenteRo.Shared
             }
             if (NativeMap != null)
             {
-                // nativeMap is assigned in OnElementChanged, which runs before the map is ready,
+                // formsMap is assigned in OnElementChanged, which runs before the map is ready,
                 // so it is expected to be set at this point.
-                NativeMap.UiSettings.ZoomControlsEnabled = nativeMap.ZoomControlsEnabled;
-                if (nativeMap.ShowAsStaticMap)
+                NativeMap.UiSettings.ZoomControlsEnabled = formsMap.ZoomControlsEnabled;
+                if (formsMap.ShowAsStaticMap)
                 {
                     NativeMap.UiSettings.ZoomGesturesEnabled = false;
                     NativeMap.UiSettings.TiltGesturesEnabled = false;
@@ -154,7 +154,7 @@ namespace ZenteRo.Shared
                 }
                 // Marker placement mode and pin info windows exclude each other. Pin click
                 // handlers are attached only when UseMapMarker is false.
-                if (nativeMap.UseMapMarker)
+                if (formsMap.UseMapMarker)
                 {
                     NativeMap.MapClick += Map_MapClick;
                 }
@@ -163,7 +163,7 @@ namespace ZenteRo.Shared
                     NativeMap.MarkerClick += Map_MarkerClick;
                     NativeMap.InfoWindowClick += Map_InfoWindowClick;
                 }
-                if (nativeMap.ShowBaseMap)
+                if (formsMap.ShowBaseMap)
                 {
                     // MapTypeNone hides the Google base map so that only the custom 256-pixel
                     // tiles from basemapUrl are shown.
@@ -182,7 +182,7 @@ namespace ZenteRo.Shared
             base.OnElementPropertyChanged(sender, e);
             if (NativeMap != null)
             {
-                if (nativeMap != null && !nativeMap.UseMapMarker)
+                if (formsMap != null && !formsMap.UseMapMarker)
                 {
                     if (e.PropertyName == "pinData")
                     {
@@ -199,9 +199,9 @@ namespace ZenteRo.Shared
                         List<ClusterItem> items = new List<ClusterItem>();
 
                         bitmaps.Clear();
-                        if (nativeMap.pinData != null)
+                        if (formsMap.pinData != null)
                         {
-                            foreach (mapViewDataPin x in nativeMap.pinData)
+                            foreach (mapViewDataPin x in formsMap.pinData)
                             {
                                 float color = float.NaN;
                                 switch (x.TypeOfPin)
@@ -213,24 +213,20 @@ namespace ZenteRo.Shared
                                         break;
                                 }
 
-                                var j = new ClusterItem(x.Latitude, x.Longitude);
-                                j.Title = x.PinTitle;
-
-                                var marker = new MarkerOptions();
-                                marker.SetPosition(new LatLng(x.Latitude, x.Longitude));
-                                marker.SetTitle(x.PinTitle);
+                                var item = new ClusterItem(x.Latitude, x.Longitude);
+                                item.Title = x.PinTitle;
 
                                 if (string.IsNullOrEmpty(x.PinIcon))
                                 {
                                     // A NaN hue means the pin type set no color, so the untinted
                                     // default marker is used. Transformer pins get a green
                                     // default.
-                                    j.Icon = float.IsNaN(color) ? BitmapDescriptorFactory.DefaultMarker() : BitmapDescriptorFactory.DefaultMarker(color);
+                                    item.Icon = float.IsNaN(color) ? BitmapDescriptorFactory.DefaultMarker() : BitmapDescriptorFactory.DefaultMarker(color);
                                 }
                                 else
                                 {
                                     var img = new CachedImage(false, true);
-                                    img.Parent = nativeMap;
+                                    img.Parent = formsMap;
 
                                     // This handler runs after the icon has loaded, which may be
                                     // after clustering. It updates both the item, for future
@@ -241,40 +237,40 @@ namespace ZenteRo.Shared
                                     {
                                         try
                                         {
-                                            BitmapDescriptor descriptor_;
+                                            BitmapDescriptor descriptor;
                                             // Descriptors are cached by file name for the current
                                             // pin set. Pins that share an icon file reuse one
                                             // descriptor, and the cache is cleared whenever
                                             // pinData changes.
-                                            if (!bitmaps.TryGetValue(img.GetFilename, out descriptor_))
+                                            if (!bitmaps.TryGetValue(img.GetFilename, out descriptor))
                                             {
-                                                descriptor_ = GetScaledMapBitmap(img);
-                                                if (descriptor_ != null)
+                                                descriptor = GetScaledMapBitmap(img);
+                                                if (descriptor != null)
                                                 {
-                                                    bitmaps.Add(img.GetFilename, descriptor_);
+                                                    bitmaps.Add(img.GetFilename, descriptor);
                                                 }
                                             }
 
-                                            if (descriptor_ != null)
+                                            if (descriptor != null)
                                             {
-                                                Marker mz = null;
+                                                Marker marker = null;
                                                 foreach (Marker m in m_ClusterManager.MarkerCollection.Markers)
                                                 {
                                                     // The cluster marker is found by exact position
                                                     // equality. Two pins at the same coordinates can
                                                     // therefore both update whichever marker comes
                                                     // first.
-                                                    if(m.Position.Equals(j.Position))
+                                                    if(m.Position.Equals(item.Position))
                                                     {
-                                                        mz = m;
+                                                        marker = m;
                                                         break;
                                                     }
                                                 }
 
-                                                j.Icon = descriptor_;
-                                                if(mz != null)
+                                                item.Icon = descriptor;
+                                                if(marker != null)
                                                 {
-                                                    mz.SetIcon(descriptor_);
+                                                    marker.SetIcon(descriptor);
                                                 }
                                             }
                                         }
@@ -287,37 +283,37 @@ namespace ZenteRo.Shared
                                     // handler.
                                     img.UrlSource = x.PinIcon;
                                 }
-                                items.Add(j);
+                                items.Add(item);
                                 // Items are used as dictionary keys by reference.
                                 // Map_InfoWindowClick finds its pin through the marker Id that
                                 // OnClusterItemRendered stores on the item.
-                                markers.Add(j, x);
+                                markers.Add(item, x);
                             }
                             m_ClusterManager.AddItems(items);
                             m_ClusterManager.Cluster();
                         }
                     }
-                    if (e.PropertyName == "routesData" && nativeMap.routesData != null)
+                    if (e.PropertyName == "routesData" && formsMap.routesData != null)
                     {
                         PolylineOptions options = new PolylineOptions();
                         // Only the first route is drawn, and it replaces the line drawn before; an
                         // empty routesData leaves no route.
-                        foreach (mapViewDataPin x in nativeMap.routesData.Take(1).SelectMany(r => r))
+                        foreach (mapViewDataPin x in formsMap.routesData.Take(1).SelectMany(r => r))
                         {
                             options.Add(new LatLng(x.Latitude, x.Longitude));
                         }
                         
-                        Routeline?.Remove();
-                        Routeline = NativeMap.AddPolyline(options);
-                        Routeline.Color = Xamarin.Forms.Color.Blue.ToAndroid();
-                        Routeline.Width = 3;
-                        Routeline.ZIndex = 1000;
+                        routeLine?.Remove();
+                        routeLine = NativeMap.AddPolyline(options);
+                        routeLine.Color = Xamarin.Forms.Color.Blue.ToAndroid();
+                        routeLine.Width = 3;
+                        routeLine.ZIndex = 1000;
                     }
-                } else if(nativeMap != null && e.PropertyName == "markerData")
+                } else if(formsMap != null && e.PropertyName == "markerData")
                 {
-                    if(nativeMap.markerData != null)
+                    if(formsMap.markerData != null)
                     {
-                        mapViewDataPin pin = nativeMap.markerData;
+                        mapViewDataPin pin = formsMap.markerData;
                         setMarker(new LatLng(pin.Latitude, pin.Longitude));
                     }
                     else
@@ -329,9 +325,9 @@ namespace ZenteRo.Shared
                         }
                     }
                 }
-                if (nativeMap != null && e.PropertyName == "MapType")
+                if (formsMap != null && e.PropertyName == "MapType")
                 {
-                    switch (nativeMap.MapType)
+                    switch (formsMap.MapType)
                     {
                         case (MapType.Street):
                             NativeMap.MapType = GoogleMap.MapTypeNormal;
@@ -353,9 +349,9 @@ namespace ZenteRo.Shared
                             break;
                     }
                 }
-                if (nativeMap != null && e.PropertyName == "ShowBaseMap")
+                if (formsMap != null && e.PropertyName == "ShowBaseMap")
                 {
-                    if (nativeMap.ShowBaseMap)
+                    if (formsMap.ShowBaseMap)
                     {
                         NativeMap.MapType = GoogleMap.MapTypeNone;
                         var mTileProvider = new CustomUrlTileProvider(256, 256, AppResourceTexts.basemapUrl);
@@ -372,7 +368,7 @@ namespace ZenteRo.Shared
 
                         // With the overlay gone, the Google map type is restored from the element,
                         // because MapTypeNone would otherwise leave the map blank.
-                        switch (nativeMap.MapType)
+                        switch (formsMap.MapType)
                         {
                             case (MapType.Street):
                                 NativeMap.MapType = GoogleMap.MapTypeNormal;
@@ -389,11 +385,11 @@ namespace ZenteRo.Shared
 
         protected override void Dispose(bool disposing)
         {
-            if(Element != null && nativeMap != null)
+            if(Element != null && formsMap != null)
             {
                 // This flags the element so shared code can tell that its renderer is gone. Cached
                 // descriptors are disposed before the native map is cleared.
-                nativeMap.IsDisposed = true;
+                formsMap.IsDisposed = true;
             }
             if (bitmaps != null)
             {
@@ -456,18 +452,18 @@ namespace ZenteRo.Shared
 
         private void Map_MapClick(object sender, GoogleMap.MapClickEventArgs e)
         {
-            if (nativeMap.UseMapMarker)
+            if (formsMap.UseMapMarker)
             {
                 setMarker(e.Point);
                 // The marker is moved first and markerData is written afterwards. This write
                 // raises a markerData property change, which calls setMarker again with the same
                 // point.
-                nativeMap.markerData = new mapViewDataPin { Latitude = e.Point.Latitude, Longitude = e.Point.Longitude };
+                formsMap.markerData = new mapViewDataPin { Latitude = e.Point.Latitude, Longitude = e.Point.Longitude };
             } else
             {
-                if(nativeMap.ShowAsStaticMap)
+                if(formsMap.ShowAsStaticMap)
                 {
-                    nativeMap.MapClick(this, e);
+                    formsMap.MapClick(this, e);
                 }
             }
         }
@@ -502,7 +498,7 @@ namespace ZenteRo.Shared
 
             if (customPin != null)
             {
-                nativeMap.PinClick(this, customPin.ClickActionData);
+                formsMap.PinClick(this, customPin.ClickActionData);
             }
         }
 
@@ -529,7 +525,7 @@ namespace ZenteRo.Shared
 
             if (e.NewElement != null)
             {
-                nativeMap = e.NewElement as MapViewRender;
+                formsMap = e.NewElement as MapViewRender;
             }
         }
 

@@ -12,7 +12,7 @@ namespace ZenteRo.Shared
 		{
 			// Must be set before the view is moved so OnSurfaceTextureDestroyed keeps the player.
 			layoutChanged = true;
-			(_wsInsideView as Layout<View>)?.Children.Add(_ws);
+			(_videoElementParent as Layout<View>)?.Children.Add(_videoElement);
 		}
 	}
 }

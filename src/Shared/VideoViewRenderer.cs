@@ -21,13 +21,13 @@ namespace ZenteRo.Shared
 		/// Player, parent and flags are static, so they survive when rotation builds a new renderer
 		/// and the same MediaPlayer keeps playing.
 		/// </summary>
-		public static Element _wsInsideView;
+		public static Element _videoElementParent;
 		TextureView _videoview;
-		VideoViewRender _ws;
+		VideoViewRender _videoElement;
 		string _videoPath;
 		public static MediaPlayer _mediaPlayer;
 
-		int _screenHight, _screenWidth;
+		int _screenHeight, _screenWidth;
 
 		MediaController _mediaController;
 		RelativeLayout relLayout;
@@ -60,17 +60,17 @@ namespace ZenteRo.Shared
 			if (e.NewElement == null)
 				return;
 			((Android.App.Activity)Context).Window.AddFlags(WindowManagerFlags.KeepScreenOn);
-			_ws = e.NewElement;
-			if (_wsInsideView == null)
-				_wsInsideView = _ws.Parent;
+			_videoElement = e.NewElement;
+			if (_videoElementParent == null)
+				_videoElementParent = _videoElement.Parent;
 			// Handlers are attached only while no player is loaded, so a renderer rebuilt after
 			// rotation does not subscribe again.
 			if (!playerAlreadyLoaded)
 			{
-				_ws.ScrollTo += _ws_ScrollTo;
-				_ws.ReleasePlayer += ReleasePlayer;
+				_videoElement.ScrollTo += _videoElement_ScrollTo;
+				_videoElement.ReleasePlayer += ReleasePlayer;
 			}
-			_videoPath = _ws.FileSource;
+			_videoPath = _videoElement.FileSource;
 			_videoview = new TextureView(Context);
 			_videoview.SurfaceTextureListener = this;
 			relLayout = new RelativeLayout(Context);
@@ -107,14 +107,14 @@ namespace ZenteRo.Shared
 				_mediaPlayer.Release();
 				disposePlayer = true;
 				_mediaPlayer = null;
-				_wsInsideView = null;
+				_videoElementParent = null;
 				RemoveFullScreenView();
 				relLayout = null;
 			}
 			App.SetScreenOrientation(false);
 		}
 
-		void _ws_ScrollTo(object sender, EventArgs e)
+		void _videoElement_ScrollTo(object sender, EventArgs e)
 		{
 
 			if (_mediaController.IsShown)
@@ -125,7 +125,7 @@ namespace ZenteRo.Shared
 
 		public void OnSurfaceTextureAvailable(Android.Graphics.SurfaceTexture surfaceTexture, int width, int height)
 		{
-			_screenHight = Resources.DisplayMetrics.HeightPixels;
+			_screenHeight = Resources.DisplayMetrics.HeightPixels;
 			_screenWidth = Resources.DisplayMetrics.WidthPixels;
 
 			// First surface: create the player and load the source. Later surfaces (after a layout
@@ -184,11 +184,11 @@ namespace ZenteRo.Shared
 			// torn down during a layout move leaves the shared player intact.
 			if (disposePlayer)
 			{
-				if (_wsInsideView != null)
+				if (_videoElementParent != null)
 				{
 					layoutChanged = false;
 					_mediaPlayer = null;
-					_wsInsideView = null;
+					_videoElementParent = null;
 					RemoveFullScreenView();
 				}
 			}
@@ -253,8 +253,8 @@ namespace ZenteRo.Shared
 
 				// full screen
 				AddFullScreenView();
-				_ws.WidthRequest = LayoutSettings.appContainerWidth;
-				_ws.HeightRequest = LayoutSettings.appContainerHeight;
+				_videoElement.WidthRequest = LayoutSettings.appContainerWidth;
+				_videoElement.HeightRequest = LayoutSettings.appContainerHeight;
 
 
 			}
@@ -270,13 +270,13 @@ namespace ZenteRo.Shared
 			// Must be set before the view is moved so OnSurfaceTextureDestroyed keeps the player.
 			layoutChanged = true;
 
-			var rootPageLayout = GetRootLayout(_ws);
+			var rootPageLayout = GetRootLayout(_videoElement);
 			if (rootPageLayout != null)
 			{
 				// Proportional bounds 0,0,1,1 with AbsoluteLayoutFlags.All fill the whole root
 				// layout.
-				AbsoluteLayout.SetLayoutBounds(_ws, new Rectangle(0, 0, 1, 1));
-				AbsoluteLayout.SetLayoutFlags(_ws, AbsoluteLayoutFlags.All);
+				AbsoluteLayout.SetLayoutBounds(_videoElement, new Rectangle(0, 0, 1, 1));
+				AbsoluteLayout.SetLayoutFlags(_videoElement, AbsoluteLayoutFlags.All);
 				bool _videoViewAdded = false;
 				// Matches by exact type so the element is added to the root only once.
 				foreach (var item in rootPageLayout.Children)
@@ -287,13 +287,13 @@ namespace ZenteRo.Shared
 					}
 				}
 				if (!_videoViewAdded)
-					GetRootLayout(_ws).Children.Add(_ws);
+					GetRootLayout(_videoElement).Children.Add(_videoElement);
 			}
 		}
 
 		void RemoveFullScreenView()
 		{
-			var rootPageLayout = GetRootLayout(_ws);
+			var rootPageLayout = GetRootLayout(_videoElement);
 			if (rootPageLayout != null)
 			{
 				bool _videoViewAdded = false;
@@ -343,7 +343,7 @@ namespace ZenteRo.Shared
 			{
 				Device.BeginInvokeOnMainThread(() =>
 			   {
-				   SetVideoSize(_screenWidth, _screenHight);
+				   SetVideoSize(_screenWidth, _screenHeight);
 				   _mediaController.SetMediaPlayer(this);
 				   _mediaController.SetAnchorView(_videoview);
 				   // Starts playback only on first preparation; rebinds after rotation just resize
@@ -388,8 +388,8 @@ namespace ZenteRo.Shared
 
 			// For resizing the Forms element to fit the Android Page
 			var factor = (float)currentViewHeight / LayoutSettings.appContainerHeight;
-			_ws.HeightRequest = (int)(p.Height / factor);
-			_ws.BackgroundColor = Xamarin.Forms.Color.Black;
+			_videoElement.HeightRequest = (int)(p.Height / factor);
+			_videoElement.BackgroundColor = Xamarin.Forms.Color.Black;
 			relLayout.BringToFront();
 			Invalidate();
 

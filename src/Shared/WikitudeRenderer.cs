@@ -186,8 +186,8 @@ namespace ZenteRo.Shared
 
                 // Feature bit 1 must be supported by the device, otherwise no AR view is created.
                 int nFeature = 1;
-                int performedFeatures = ArchitectView.getSupportedFeaturesForDevice(global::Android.App.Application.Context);
-                if ((performedFeatures & nFeature) == nFeature)
+                int supportedFeatures = ArchitectView.getSupportedFeaturesForDevice(global::Android.App.Application.Context);
+                if ((supportedFeatures & nFeature) == nFeature)
                 {
 
                     try
