@@ -15,7 +15,7 @@ using Android.Views;
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { P = 28 }
+    public enum BuildVersionCodes { JellyBean = 16, JellyBeanMr2 = 18, Lollipop = 21, P = 28 }
 
     public static class Build
     {

@@ -26,7 +26,7 @@ namespace ZenteRo.Droid
             if (e.OldElement == null)
             {
                 // Path clipping needs a software layer below API 18.
-                if ((int)Build.VERSION.SdkInt < 18)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr2)
                     SetLayerType(LayerType.Software, null);
             }
         }

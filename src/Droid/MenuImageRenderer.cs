@@ -70,7 +70,7 @@ namespace ZenteRo.Droid
             if (e.OldElement == null)
             {
                 // Path clipping needs a software layer below API 18.
-                if ((int)Android.OS.Build.VERSION.SdkInt < 18)
+                if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.JellyBeanMr2)
                     SetLayerType(LayerType.Software, null);
             }
         }

@@ -117,7 +117,7 @@ namespace ZenteRo.Shared
             BluetoothManager btManager = (BluetoothManager)context.GetSystemService(Context.BluetoothService);
             scanCallback.Adapter = btManager.Adapter;
             // Android 5 und neuer
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 // mit scan filter 
                 scanCallback.scanCallback = new BluetoothScanCallback();
@@ -199,8 +199,7 @@ namespace ZenteRo.Shared
 			{
 				try
 				{
-					byte[] scanData = scanRecord;
-					if (scanData == null)
+					if (scanRecord == null)
 						return;
 
 					string mac = device.Address;
@@ -212,7 +211,7 @@ namespace ZenteRo.Shared
 						if (scanRecord.Length - i > 19 && scanRecord[i] == 0xAA && scanRecord[i + 1] == 0xFE)
 						{
 							// frame type
-							if (scanRecord[i + 2] == 0x00)
+							if (scanRecord[i + 2] == TYPE_UID)
 							{
 								// The TX power is a signed byte, e.g. 0xEE gives -18 dBm and
 								// 0x05 gives 5 dBm.
@@ -241,13 +240,13 @@ namespace ZenteRo.Shared
 								}
 								
 							}
-							else if (scanRecord[i + 2] == 0x20)
+							else if (scanRecord[i + 2] == TYPE_TLM)
 							{
 								if (BeaconList.ContainsKey(mac))
 								{
 									if (BeaconList.TryGetValue(mac, out updatedbeacon))
 									{
-										updatedbeacon.SetBattery(scanData, false, i + 4);
+										updatedbeacon.SetBattery(scanRecord, false, i + 4);
 									}
 								}
 
@@ -314,10 +313,9 @@ namespace ZenteRo.Shared
 
             private void processResult(ScanResult result)
             {
-                byte[] serviceData = null;
                 // Null when the advertisement has no data for the Eddystone UUID; such results are
                 // ignored.
-                serviceData = result.ScanRecord.GetServiceData(BeaconScanner.UID_SERVICE);
+                byte[] serviceData = result.ScanRecord.GetServiceData(BeaconScanner.UID_SERVICE);
 
 
                 if (serviceData == null)
@@ -336,7 +334,7 @@ namespace ZenteRo.Shared
                 Beacon updatedbeacon = null;
                 switch (frameType)
                 {
-                    case 0x00:
+                    case TYPE_UID:
                         string beaconId = Beacon.GetInstanceId(serviceData);
                         // Byte 1 is the signed TX power, as in the legacy callback.
                         int powerLevel = (sbyte)serviceData[1];
@@ -358,7 +356,7 @@ namespace ZenteRo.Shared
                         }
                         break;
 
-                    case 0x20:
+                    case TYPE_TLM:
                         if (BeaconList.ContainsKey(mac))
                         {
                             if (BeaconList.TryGetValue(mac, out updatedbeacon))

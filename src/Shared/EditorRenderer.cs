@@ -25,12 +25,11 @@ namespace ZenteRo.Shared
 		{
 			base.OnElementChanged(e);
 
-				var ctrlGO = Control as Android.Widget.TextView;
-				ctrlGO.SetTextColor(Android.Graphics.Color.Black);
+				Control.SetTextColor(Android.Graphics.Color.Black);
 			
 				// The renderer and the native control both get a transparent background, so the
 				// border drawn in DrawChild is the only visible frame.
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
 				{
 					 this.Background = new ColorDrawable(Android.Graphics.Color.Transparent);
 					

@@ -28,11 +28,10 @@ namespace ZenteRo.Shared
 			{
 				Control.SetCursorVisible(true);
 
-				var ctrlGO = Control as Android.Widget.TextView;
-				ctrlGO.SetTextColor(Android.Graphics.Color.Black);
+				Control.SetTextColor(Android.Graphics.Color.Black);
 			
 				// Both backgrounds are cleared so only the border from DrawChild frames the field.
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
 				{
 					this.Background = new ColorDrawable(Android.Graphics.Color.Transparent);
 					

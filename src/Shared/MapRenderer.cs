@@ -420,8 +420,8 @@ namespace ZenteRo.Shared
                 var maxHeight = 100;
                 int width = bmp.Width;
                 int height = bmp.Height;
-                float bitmapRatio = (float)width / (float)height;
-                float maxRatio = (float)maxWidth / (float)maxHeight;
+                float bitmapRatio = (float)width / height;
+                float maxRatio = (float)maxWidth / maxHeight;
                 int finalWidth = maxWidth;
                 int finalHeight = maxHeight;
                 // An image taller than the 100 by 100 box keeps the height 100 and gets the width
@@ -430,11 +430,11 @@ namespace ZenteRo.Shared
                 // 100x200 image becomes 50x100.
                 if (maxRatio > bitmapRatio)
                 {
-                    finalWidth = (int)((float)maxHeight * bitmapRatio);
+                    finalWidth = (int)(maxHeight * bitmapRatio);
                 }
                 else
                 {
-                    finalHeight = (int)((float)maxWidth / bitmapRatio);
+                    finalHeight = (int)(maxWidth / bitmapRatio);
                 }
                 var scaledBmp = Bitmap.CreateScaledBitmap(bmp, finalWidth, finalHeight, true);
                 // Both bitmaps are recycled once the descriptor has been built from the scaled
@@ -537,9 +537,8 @@ namespace ZenteRo.Shared
             // animated back to 19.9 and clustering is recorded as off.
             if ((int)e.Position.Zoom > max_zoom)
             {
-                MapViewRenderer.shouldCluster_zoom = 19.9f;
-                var CamUp = CameraUpdateFactory.ZoomTo(max_zoom);
-                NativeMap.AnimateCamera(CamUp);
+                MapViewRenderer.shouldCluster_zoom = max_zoom;
+                NativeMap.AnimateCamera(CameraUpdateFactory.ZoomTo(max_zoom));
             }
             else
             { 
@@ -564,7 +563,7 @@ namespace ZenteRo.Shared
         public CustomMapTileProvider(Android.Content.Res.AssetManager assets)
         {
             mAssets = assets;
-            urlProvider = new CustomUrlTileProvider(256, 256, AppResourceTexts.basemapUrl);
+            urlProvider = new CustomUrlTileProvider(TILE_WIDTH, TILE_HEIGHT, AppResourceTexts.basemapUrl);
         }
 
         public Tile GetTile(int x, int y, int zoom)
@@ -577,9 +576,7 @@ namespace ZenteRo.Shared
         byte[] readTileImage(int x, int y, int zoom)
         {
             System.IO.Stream iStream = null;
-            ByteArrayOutputStream buffer = null;
             try{
-            var temp = urlProvider.GetTileUrl(x, y, zoom);
             iStream = mAssets.Open(getTileFilename(x, y, zoom));
             byte[] res;
                 using (var memoryStream = new System.IO.MemoryStream())
@@ -593,8 +590,7 @@ namespace ZenteRo.Shared
             {
                 try
                 {
-                    var temp2 = urlProvider.GetTile(x, y, zoom).Data.ToArray();
-                    return temp2;
+                    return urlProvider.GetTile(x, y, zoom).Data.ToArray();
 
                 } catch(System.Exception)
                 { 
@@ -610,13 +606,6 @@ namespace ZenteRo.Shared
                     try
                     {
                         iStream.Close();
-                    }
-                    catch (System.Exception) { }
-
-                if (buffer != null)
-                    try
-                    {
-                        buffer.Close();
                     }
                     catch (System.Exception) { }
             }
@@ -646,7 +635,7 @@ namespace ZenteRo.Shared
         {
             try
             {
-                return new Java.Net.URL(baseUrl.Replace("{z}", string.Concat(zoom)).Replace("{x}", string.Concat(x)).Replace("{y}", string.Concat(y)));
+                return new Java.Net.URL(baseUrl.Replace("{z}", zoom.ToString()).Replace("{x}", x.ToString()).Replace("{y}", y.ToString()));
             }
             catch (MalformedURLException)
             {

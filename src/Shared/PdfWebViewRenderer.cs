@@ -56,8 +56,7 @@ namespace ZenteRo.Shared
 					File.Delete(file);
 				}
 			}
-			var uri = new Uri(_pdfURL);
-			_webClient.DownloadDataAsync(uri);
+			_webClient.DownloadDataAsync(new Uri(_pdfURL));
 		}
 
 		private void OnPDFDownloadCompleted(object sender, DownloadDataCompletedEventArgs e)
@@ -66,8 +65,7 @@ namespace ZenteRo.Shared
 			{
 				// Result throws when the download failed or was cancelled; the outer catch then
 				// shows the error dialog.
-				var _bytes = e.Result;
-				File.WriteAllBytes(_pdfFilePath, _bytes);
+				File.WriteAllBytes(_pdfFilePath, e.Result);
 				if (File.Exists(_pdfFilePath))
 				{
 					// The completion callback may arrive off the UI thread, so LoadUrl is posted

@@ -38,19 +38,17 @@ namespace ZenteRo.Shared
 			{
                 SetCustomFont();
 
-				var element = this.Control as Android.Widget.TextView;
-
                 // Sizes of 0 or less keep the default text size.
                 if (((TextLabel)this.Element).CustomFontSize > 0)
                 {
-                    element.TextSize = (float)((TextLabel)this.Element).CustomFontSize;
+                    Control.TextSize = (float)((TextLabel)this.Element).CustomFontSize;
                 }
 
 				// Counts of 0 or 1 leave the control's default line behaviour.
 				if (((TextLabel)this.Element).Lines > 1)
 				{
-					element.SetSingleLine(false);
-					element.SetMaxLines (((TextLabel)this.Element).Lines);
+					Control.SetSingleLine(false);
+					Control.SetMaxLines (((TextLabel)this.Element).Lines);
 				}
 			}
 		}
@@ -98,7 +96,6 @@ namespace ZenteRo.Shared
             // Styles without a case leave the current typeface untouched.
             if (!string.IsNullOrEmpty(fontName))
             {
-                var label = this.Control;
                 var font = fonts.Where(f => f.Key == fontName).Select(f => f.Value).FirstOrDefault();
 
                 if (font == null)
@@ -107,7 +104,7 @@ namespace ZenteRo.Shared
                     fonts.Add(new KeyValuePair<string, Typeface>(fontName, font));
                 }
 
-                label.Typeface = font;
+                Control.Typeface = font;
             }
         }
 	}

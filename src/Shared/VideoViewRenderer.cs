@@ -227,11 +227,7 @@ namespace ZenteRo.Shared
 				if (currentElem.Parent != null)
 				{
 					//valid parent exists so move up the chain
-					var foundLayout = GetRootLayout(currentElem.Parent);
-					if (foundLayout != null)
-						return foundLayout;
-					else
-						return null;
+					return GetRootLayout(currentElem.Parent);
 				}
 				else
 				{
@@ -287,7 +283,7 @@ namespace ZenteRo.Shared
 					}
 				}
 				if (!_videoViewAdded)
-					GetRootLayout(_videoElement).Children.Add(_videoElement);
+					rootPageLayout.Children.Add(_videoElement);
 			}
 		}
 
@@ -366,8 +362,8 @@ namespace ZenteRo.Shared
 		{
 			// Fit inside the view, keeping aspect ratio. Example: a 1920x1080 video (1.78) in a
 			// 1080x1920 view (0.5625) is width-bound, giving 1080x607.
-			var videoRatio = (float)_mediaPlayer.VideoWidth / (float)_mediaPlayer.VideoHeight;
-			var viewRatio = (float)currentViewWidth / (float)currentViewHeight;
+			var videoRatio = (float)_mediaPlayer.VideoWidth / _mediaPlayer.VideoHeight;
+			var viewRatio = (float)currentViewWidth / currentViewHeight;
 
 			ViewGroup.LayoutParams p = _videoview.LayoutParameters;
 
@@ -375,12 +371,12 @@ namespace ZenteRo.Shared
 			if (videoRatio > viewRatio)
 			{
 				p.Width = currentViewWidth;
-				p.Height = (int)((float)currentViewWidth / videoRatio);
+				p.Height = (int)(currentViewWidth / videoRatio);
 			}
 			else
 			{
 				p.Height = currentViewHeight;
-				p.Width = (int)(videoRatio * (float)currentViewHeight);
+				p.Width = (int)(videoRatio * currentViewHeight);
 			}
 			_videoview.LayoutParameters = p;
 			// The same LayoutParams instance is shared by the TextureView and the container.

@@ -180,7 +180,7 @@ namespace Velsazo.Droid
                     .SetContentIntent(resultPendingIntent)
                     .SetStyle(new NotificationCompat.BigTextStyle().BigText(msg))
                     .SetDefaults((int)NotificationDefaults.All)
-                    .SetPriority((int)NotificationCompat.PriorityMax)
+                    .SetPriority(NotificationCompat.PriorityMax)
                     .SetAutoCancel(true);
 
                 if (msgId != Guid.Empty)
