@@ -46,7 +46,6 @@ namespace Java.IO
 {
     public class IOException : Java.Lang.Exception { public IOException(string message = null) : base(message) { } }
     public class FileNotFoundException : IOException { public FileNotFoundException(string message) : base(message) { } }
-    public class ByteArrayOutputStream : Java.Lang.Object { public void Close() { } }
 }
 
 namespace Java.Net
